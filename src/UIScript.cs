@@ -749,7 +749,7 @@ public class UIScript : MonoBehaviour {
 	{
 		Application.OpenURL(TWITTER_ADDRESS + 
 		                    "?text=" + WWW.EscapeURL(textToDisplay) + 
-		                    "&amp;lang=" + WWW.EscapeURL(TWEET_LANGUAGE));
+		                    "&lang=" + WWW.EscapeURL(TWEET_LANGUAGE));
 	}
 
 	public void RestorePurchases()

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Drives the scenes as the example builds them: sets the statics a run starts from, loads a scene,
+/// runs frames, taps and sends messages, and reads what the game shows.
+/// </summary>
+static class Play
+{
+    public static string SaveFile => Path.Combine(Application.persistentDataPath, "save.binary");
+
+    /// <summary>A new process: the statics as the program starts them, and an empty save folder.</summary>
+    public static void Fresh()
+    {
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        Scenes.Register();
+        MainScript.ToyIndex = new int[7];
+        MainScript.MyOffset = new float[2];
+        MainScript.Room = MainScript.Tutorial = MainScript.PenguinType = MainScript.SpeakerType = 0;
+        MainScript.HighScore = MainScript.TotalSteps = MainScript.PenguinBought = MainScript.Score = 0;
+        MainScript.Language = null;
+        MainScript.AdTime = default;
+        UIScript.FirstArrange = UIScript.AdLock = false;
+        AnimScript.FirstRoundCount = AnimScript.FallIntScript = AnimScript.CameraSwitch = 0;
+        SaveScript.GameData = new SaveScript();
+        Time.timeScale = 1;
+    }
+
+    /// <summary>A later run that opens a room straight away, in English, with the first penguin.</summary>
+    public static void Open(string scene, int room, int tutorial = 0)
+    {
+        Fresh();
+        MainScript.ToyIndex[0] = 1;
+        MainScript.Language = "English";
+        UIScript.LangP = new Lang(Path.Combine(Application.dataPath, "lang.xml"), "English", false);
+        AnimScript.FirstRoundCount = 1;
+        MainScript.Room = room;
+        MainScript.Tutorial = tutorial;
+        Engine.LoadScene(scene);
+        Engine.Frame();
+    }
+
+    public static T Get<T>(string name) => Engine.Find(name).GetComponent<T>();
+    public static UIScript UI => Get<UIScript>("UIScript");
+    public static AnimScript Anim => Get<AnimScript>("AnimScript");
+    public static string Text(string name) => Get<Text>(name).text;
+    public static void Send(string name, string method, object value = null) => Engine.Find(name).SendMessage(method, value);
+
+    public static T Field<T>(object o, string name) =>
+        (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
+    /// <summary>Runs frames until the condition holds, failing after that many seconds.</summary>
+    public static void Until(Func<bool> done, double seconds = 30)
+    {
+        for (int n = (int)(seconds * 60); !done(); n--)
+        {
+            Assert.True(n > 0, "timed out");
+            Engine.Frame();
+        }
+    }
+
+    /// <summary>Taps the walk's next step when the step track is `late` seconds past its slot.</summary>
+    public static void Step(float late = 0)
+    {
+        AnimScript anim = Anim;
+        Until(() =>
+        {
+            if (MainScript.Rhythm < 4 || AnimScript.Halt != 0) return false;
+            int length = Field<int>(anim, "CurrentLength");
+            float slot = MainScript.PartialScore == 0 ? Field<float>(anim, "FirstFloat")
+                : Field<int[][]>(anim, "CustomPattern")[length][Field<int>(anim, "BeatCount") % length] * 0.15f;
+            float ahead = ((slot + late - anim.Beats[1].time) % 4.8f + 4.8f) % 4.8f;
+            return ahead < Engine.FrameLength * anim.Beats[1].pitch;
+        });
+        Engine.Touch();
+        Engine.Frame();
+    }
+
+    /// <summary>What the game logs while the action runs.</summary>
+    public static string Log(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+}

@@ -71,15 +71,7 @@ public class JobTests
         Engine.Frame();
         Send("UIScript", "ButtonAction", 31);
         Engine.Frame();
-        AudioSource track = Anim.Beats[1];
-        float sum = 0;
-        for (int tap = 0; tap < 54; tap++)
-        {
-            Until(() => AnimScript.Halt == 0 && track.time > 0.35f && track.time < 1f);
-            Engine.Touch();
-            Engine.Frame();
-            if (tap < 36) sum += track.time - 0.3f;
-        }
+        float sum = Taps(54, 1f).Take(36).Sum(t => t - 0.3f);
         Until(() => Text("AnimScript TextUI 3") == "Your timing is saved. Have fun!");
         Assert.Equal(sum / 36, MainScript.MyOffset[0], 4);
         Assert.Equal(MainScript.MyOffset[0], MainScript.MyOffset[1]);
@@ -97,16 +89,7 @@ public class JobTests
         MainScript.MyOffset[1] = 0.5f;
         Send("UIScript", "ButtonAction", 3);
         Engine.Frame();
-        AudioSource track = Anim.Beats[1];
-        float sum = 0;
-        for (int tap = 0; tap < 18; tap++)
-        {
-            Until(() => AnimScript.Halt == 0 && track.time > 0.35f && track.time < 1.4f);
-            Engine.Touch();
-            Engine.Frame();
-            sum += track.time - 0.3f;
-            Engine.Run((framesApart - 1) / 60.0);
-        }
+        float sum = Taps(18, 1.4f, framesApart).Sum(t => t - 0.3f);
         Until(() => Engine.SceneName == "Toy Room");
         Assert.Equal(keepsOld ? 0.5f : sum / 18, MainScript.MyOffset[1], 4);
         Assert.Equal(0, MainScript.MyOffset[0]);

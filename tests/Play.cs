@@ -80,6 +80,23 @@ static class Play
         Engine.Frame();
     }
 
+    /// <summary>Taps the tutorial or the calibration when the step track is 0.35 s to `before` into its
+    /// bar, frames apart; the step track's time at each tap.</summary>
+    public static float[] Taps(int count, float before, int framesApart = 1)
+    {
+        AudioSource track = Anim.Beats[1];
+        float[] times = new float[count];
+        for (int tap = 0; tap < count; tap++)
+        {
+            Until(() => AnimScript.Halt == 0 && track.time > 0.35f && track.time < before);
+            Engine.Touch();
+            Engine.Frame();
+            times[tap] = track.time;
+            Engine.Run((framesApart - 1) / 60.0);
+        }
+        return times;
+    }
+
     /// <summary>What the game logs while the action runs.</summary>
     public static string Log(Action action)
     {

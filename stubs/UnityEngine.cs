@@ -87,7 +87,6 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
-        public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
@@ -141,7 +140,6 @@ namespace UnityEngine
         public static Color magenta => new Color(1, 0, 1, 1);
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        public override string ToString() => FormattableString.Invariant($"RGBA({r:0.###}, {g:0.###}, {b:0.###}, {a:0.###})");
     }
 
     public struct Color32
@@ -356,7 +354,7 @@ namespace UnityEngine
         private static bool touch;
 
         public static string SceneName { get; private set; }
-        public static int FrameCount { get; private set; }
+        private static int frameCount;
         public static IReadOnlyList<GameObject> Objects => objects;
         public static float FrameLength => 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
 
@@ -385,7 +383,7 @@ namespace UnityEngine
         internal static void LoadLater(string name) => pendingScene = name;
 
         internal static AsyncOperation LoadAsync(string name) =>
-            pendingAsync = new AsyncOperation { scene = name, readyFrame = FrameCount + 1 };
+            pendingAsync = new AsyncOperation { scene = name, readyFrame = frameCount + 1 };
 
         /// <summary>Runs frames for that many seconds of the frame clock.</summary>
         public static void Run(double seconds)
@@ -395,7 +393,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            FrameCount++;
+            frameCount++;
             float frame = FrameLength;
             Time.deltaTime = frame * Time.timeScale;
             Time.time += Time.deltaTime;
@@ -420,7 +418,7 @@ namespace UnityEngine
                     routines.Remove(routine);
             foreach (MonoBehaviour script in Scripts()) Call(script, "LateUpdate");
 
-            if (pendingAsync != null && FrameCount >= pendingAsync.readyFrame)
+            if (pendingAsync != null && frameCount >= pendingAsync.readyFrame)
             {
                 AsyncOperation operation = pendingAsync;
                 operation.progress = 0.9f;

@@ -21,8 +21,11 @@ public static class Scenes
             Script<FallScript>("FallScript", "PenAnim 4, Beats 3, SE 1").gameObject.AddComponent<Animator>();
             Script<FBSDKScript>("FBSDKScript", "");
         });
-        Add("Tutorial Room", Room);
-        Add("Main Room", Room);
+        // The tutorial's step track is one beat long at tempo 100 (0.6 s), so that the tutorial and
+        // the calibration read a tap's time on it as its lateness.
+        Add("Tutorial Room", () => Room().StepTrack[0] =
+            new AudioClip { name = "AnimScript StepTrack 0", samples = 26460, frequency = 44100 });
+        Add("Main Room", () => Room());
         Add("Toy Room", () =>
         {
             UIScript ui = UI();
@@ -50,7 +53,7 @@ public static class Scenes
     }
 
     // The rooms where the game is played: the tutorial and the main game.
-    private static void Room()
+    private static AnimScript Room()
     {
         UIScript ui = UI();
         AnimScript anim = Script<AnimScript>("AnimScript", "Beats 5, TextUI 7, CanvasUI 4, UIObject 5, PenAnim 3, " +
@@ -80,6 +83,7 @@ public static class Scenes
             collider.gameObject.AddComponent<Collider2D>();
             collider.TriggerInt = trigger;
         }
+        return anim;
     }
 
     // Adds the script on an object of that name and fills the listed fields ("Name count" for an

@@ -71,27 +71,29 @@ public class JobTests
         Engine.Frame();
         Send("UIScript", "ButtonAction", 31);
         Engine.Frame();
-        float sum = Taps(54, 1f).Take(36).Sum(t => t - 0.3f);
+        // 0.35 s late lands just after the one-beat step track wraps, and still counts as 0.35.
+        Taps(54, 0.35f);
         Until(() => Text("AnimScript TextUI 3") == "Your timing is saved. Have fun!");
-        Assert.Equal(sum / 36, MainScript.MyOffset[0], 4);
+        Assert.InRange(MainScript.MyOffset[0], 0.35f, 0.35f + Engine.FrameLength);
         Assert.Equal(MainScript.MyOffset[0], MainScript.MyOffset[1]);
         Assert.True(File.Exists(SaveFile));
         Until(() => Engine.SceneName == "Toy Room");
     }
 
     [Theory]
-    [InlineData(1, false)]
-    [InlineData(4, true)]
-    public void CalibrationSetsTheOffsetOfTheSpeakerTypeUnlessTheTapsSpreadWide(int framesApart, bool keepsOld)
+    [InlineData(0f, false)]
+    [InlineData(0.15f, true)]
+    public void CalibrationSetsTheOffsetOfTheSpeakerTypeUnlessTheTapsSpreadWide(float spread, bool keepsOld)
     {
         Open("Toy Room", 2);
         MainScript.SpeakerType = 1;
         MainScript.MyOffset[1] = 0.5f;
         Send("UIScript", "ButtonAction", 3);
         Engine.Frame();
-        float sum = Taps(18, 1.4f, framesApart).Sum(t => t - 0.3f);
+        Taps(18, 0.08f - spread, 0.08f + spread);
         Until(() => Engine.SceneName == "Toy Room");
-        Assert.Equal(keepsOld ? 0.5f : sum / 18, MainScript.MyOffset[1], 4);
+        if (keepsOld) Assert.Equal(0.5f, MainScript.MyOffset[1]);
+        else Assert.InRange(MainScript.MyOffset[1], 0.08f, 0.08f + Engine.FrameLength);
         Assert.Equal(0, MainScript.MyOffset[0]);
         Assert.Equal(MainScript.MyOffset[1], SaveScript.GameData.OffsetDataB);
     }

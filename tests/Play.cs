@@ -80,21 +80,20 @@ static class Play
         Engine.Frame();
     }
 
-    /// <summary>Taps the tutorial or the calibration when the step track is 0.35 s to `before` into its
-    /// bar, frames apart; the step track's time at each tap.</summary>
-    public static float[] Taps(int count, float before, int framesApart = 1)
+    /// <summary>Taps the tutorial or the calibration on the beats of its pattern (0.3 s + 0.6 s x k into
+    /// the bar of the step track) as a player with a speaker delay would: each tap the next of
+    /// `lates` seconds late, in turn.</summary>
+    public static void Taps(int count, params float[] lates)
     {
         AudioSource track = Anim.Beats[1];
-        float[] times = new float[count];
         for (int tap = 0; tap < count; tap++)
         {
-            Until(() => AnimScript.Halt == 0 && track.time > 0.35f && track.time < before);
+            float late = lates[tap % lates.Length];
+            Until(() => AnimScript.Halt == 0
+                && ((0.3f + late - track.time) % 0.6f + 0.6f) % 0.6f < Engine.FrameLength * track.pitch);
             Engine.Touch();
             Engine.Frame();
-            times[tap] = track.time;
-            Engine.Run((framesApart - 1) / 60.0);
         }
-        return times;
     }
 
     /// <summary>What the game logs while the action runs.</summary>

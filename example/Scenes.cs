@@ -23,8 +23,7 @@ public static class Scenes
         });
         // The tutorial's step track is one beat long at tempo 100 (0.6 s), so that the tutorial and
         // the calibration read a tap's time on it as its lateness.
-        Add("Tutorial Room", () => Room().StepTrack[0] =
-            new AudioClip { name = "AnimScript StepTrack 0", samples = 26460, frequency = 44100 });
+        Add("Tutorial Room", () => Room().StepTrack[0].samples = 26460);
         Add("Main Room", () => Room());
         Add("Toy Room", () =>
         {

@@ -73,8 +73,7 @@ static class Play
             int length = Field<int>(anim, "CurrentLength");
             float slot = MainScript.PartialScore == 0 ? Field<float>(anim, "FirstFloat")
                 : Field<int[][]>(anim, "CustomPattern")[length][Field<int>(anim, "BeatCount") % length] * 0.15f;
-            float ahead = ((slot + late - anim.Beats[1].time) % 4.8f + 4.8f) % 4.8f;
-            return ahead < Engine.FrameLength * anim.Beats[1].pitch;
+            return DueNextFrame(anim.Beats[1], slot + late, 4.8f);
         });
         Engine.Touch();
         Engine.Frame();
@@ -89,12 +88,16 @@ static class Play
         for (int tap = 0; tap < count; tap++)
         {
             float late = lates[tap % lates.Length];
-            Until(() => AnimScript.Halt == 0
-                && ((0.3f + late - track.time) % 0.6f + 0.6f) % 0.6f < Engine.FrameLength * track.pitch);
+            Until(() => AnimScript.Halt == 0 && DueNextFrame(track, 0.3f + late, 0.6f));
             Engine.Touch();
             Engine.Frame();
         }
     }
+
+    /// <summary>Whether the track reaches `at` seconds, or `at` plus a whole number of periods, in the
+    /// next frame.</summary>
+    private static bool DueNextFrame(AudioSource track, float at, float period) =>
+        ((at - track.time) % period + period) % period < Engine.FrameLength * track.pitch;
 
     /// <summary>What the game logs while the action runs.</summary>
     public static string Log(Action action)

@@ -64,8 +64,8 @@ public class FallScript : MonoBehaviour
 
                 Beats[2].clip = SE[0];
                 Beats[2].Play();
-                // 0 matches no branch here, so later contacts are ignored.
-                AnimScript.FallIntScript = 0;
+                // Hands off to step 4 (BOTTOM >> TOP), which only the TriggerInt 2 collider picks up.
+                AnimScript.FallIntScript = 3;
             }
         }
         else if (TriggerInt == 3)

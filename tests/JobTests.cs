@@ -281,7 +281,7 @@ public class JobTests
             AnimScript.FallIntScript = from;
             return colliders.Select(c => { Send(c, "OnTriggerEnter2D"); return AnimScript.FallIntScript; }).ToArray();
         }
-        Assert.Equal(new[] { 2, 0, 0 }, Fall(1, "Collider3", "Collider2", "Collider3"));
+        Assert.Equal(new[] { 2, 3, 4, 0 }, Fall(1, "Collider3", "Collider2", "Collider2", "Collider3"));
         Assert.Equal(new[] { 4, 0, 0 }, Fall(3, "Collider2", "Collider3", "Collider2"));
 
         FallScript events = Get<FallScript>("FallScript");

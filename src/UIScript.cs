@@ -715,8 +715,10 @@ public class UIScript : MonoBehaviour {
 			SaveSettingData ();
 			break;
 		case ShowResult.Skipped:
+			AdLock = false;
 			break;
 		case ShowResult.Failed:
+			AdLock = false;
 			break;
 		}
 	}

@@ -14,9 +14,11 @@ namespace UnityEngine.Advertisements
         public Action<ShowResult> resultCallback;
     }
 
-    /// <summary>Always ready; an ad "shown" ends as Finished on the next frame.</summary>
+    /// <summary>Always ready; an ad "shown" ends on the next frame as Result (Finished unless a test
+    /// sets another).</summary>
     public static class Advertisement
     {
+        public static ShowResult Result = ShowResult.Finished;
         public static bool IsReady() => true;
         public static bool IsReady(string placementId) => true;
         public static void Show(ShowOptions options) => Show("video", options);
@@ -24,7 +26,7 @@ namespace UnityEngine.Advertisements
         public static void Show(string placementId, ShowOptions options)
         {
             Debug.Log("Ad shown: " + placementId);
-            Engine.Later(() => options.resultCallback?.Invoke(ShowResult.Finished));
+            Engine.Later(() => options.resultCallback?.Invoke(Result));
         }
     }
 }

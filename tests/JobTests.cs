@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 using static Play;
@@ -240,10 +241,14 @@ public class JobTests
         Assert.Equal(new[] { 1, 0, 0, 1, 0, 0, 0 }, MainScript.ToyIndex);
     }
 
-    [Fact]
-    public void ARewardedAdRecordsItsTimeAndIsRewardedWhenFinished()
+    [Theory]
+    [InlineData(ShowResult.Finished)]
+    [InlineData(ShowResult.Skipped)]
+    [InlineData(ShowResult.Failed)]
+    public void ARewardedAdRecordsItsTimeIsRewardedWhenFinishedAndUnlocksWhateverItsEnd(ShowResult end)
     {
         Open("Toy Room", 2);
+        Advertisement.Result = end;
         CanvasGroup offer = Get<CanvasGroup>("UIScript UICanvas 5");
         offer.alpha = 1;
         Send("UIScript", "ShowRewardedAd");
@@ -252,8 +257,9 @@ public class JobTests
         Assert.InRange(DateTime.Now - MainScript.AdTime, TimeSpan.Zero, TimeSpan.FromMinutes(1));
         Engine.Frame();
         Assert.False(UIScript.AdLock);
-        Assert.Equal(new Color32(77, 74, 134, 255), Get<Image>("UIScript UIObject 5.1").color);
-        Assert.Equal(MainScript.AdTime.ToString("yyyy-MM-dd HH:mm tt"), SaveScript.GameData.TimeData);
+        bool rewarded = end == ShowResult.Finished;
+        Assert.Equal(rewarded, Get<Image>("UIScript UIObject 5.1").color.Equals((Color)new Color32(77, 74, 134, 255)));
+        Assert.Equal(rewarded, MainScript.AdTime.ToString("yyyy-MM-dd HH:mm tt") == SaveScript.GameData.TimeData);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -25,6 +26,7 @@ static class Play
         MainScript.Language = null;
         MainScript.AdTime = default;
         UIScript.FirstArrange = UIScript.AdLock = false;
+        Advertisement.Result = ShowResult.Finished;
         AnimScript.FirstRoundCount = AnimScript.FallIntScript = AnimScript.CameraSwitch = 0;
         SaveScript.GameData = new SaveScript();
         Time.timeScale = 1;

@@ -679,8 +679,13 @@ public class UIScript : MonoBehaviour {
 		if (File.Exists (Application.persistentDataPath + "/save.binary")) {
 			BinaryFormatter binaryFormatter = new BinaryFormatter ();
 			FileStream file = File.Open (Application.persistentDataPath + "/save.binary", FileMode.Open);
-			SaveScript.GameData = (SaveScript)binaryFormatter.Deserialize (file);
-			file.Close ();
+			try {
+				SaveScript.GameData = (SaveScript)binaryFormatter.Deserialize (file);
+			} catch (System.Runtime.Serialization.SerializationException) {
+				return;
+			} finally {
+				file.Close ();
+			}
 			MainScript.ToyIndex = SaveScript.GameData.IndexData;
 			MainScript.HighScore = SaveScript.GameData.ScoreData;
 			MainScript.TotalSteps = SaveScript.GameData.StepData;

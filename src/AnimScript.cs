@@ -523,21 +523,17 @@ public class AnimScript : MonoBehaviour {
 						Beats[0].clip = RegTrackA[0];
 					}
 					
-					double dsptemp = AudioSettings.dspTime;
-					
-					float dsptemp2;
-					
-					float dsptemp3;
+					double DspNow = AudioSettings.dspTime;
 					
 					// 75/Tempo and 240/Tempo are seconds: 0.75 and 2.4 at Tempo 100.
-					dsptemp2 = 75 / MainScript.Tempo;
-					dsptemp3 = 240 / MainScript.Tempo;
+					float LeadIn = 75 / MainScript.Tempo;
+					float HalfBar = 240 / MainScript.Tempo;
 					
 					if(MainScript.Tutorial != 2 && MainScript.Tutorial != 102) {
 						// Audible tracks start MyOffset seconds early to cover speaker delay,
 						// while the silent Beats[1] starts unshifted; its time is what taps are
 						// judged against, so the offset moves the sound and not the judging clock.
-						Beats[0].PlayScheduled(dsptemp + dsptemp2 - MainScript.MyOffset[MainScript.SpeakerType]);
+						Beats[0].PlayScheduled(DspNow + LeadIn - MainScript.MyOffset[MainScript.SpeakerType]);
 						Beats[0].volume = 0f;
 					}
 							
@@ -554,13 +550,13 @@ public class AnimScript : MonoBehaviour {
 						Beats[3].timeSamples = 0;
 					}
 					
-					Beats[2].PlayScheduled(dsptemp + dsptemp2 - MainScript.MyOffset[MainScript.SpeakerType]);
+					Beats[2].PlayScheduled(DspNow + LeadIn - MainScript.MyOffset[MainScript.SpeakerType]);
 					Beats[2].volume = 1f;
 					// Beats[3] starts 240/Tempo seconds after Beats[2], 2.4 s at Tempo 100, so the
 					// second half of the pattern plays in the second clip.
-					Beats[3].PlayScheduled(dsptemp + dsptemp2 + dsptemp3 - MainScript.MyOffset[MainScript.SpeakerType]);
+					Beats[3].PlayScheduled(DspNow + LeadIn + HalfBar - MainScript.MyOffset[MainScript.SpeakerType]);
 					Beats[3].volume = 1f;
-					Beats[1].PlayScheduled(dsptemp + dsptemp2);
+					Beats[1].PlayScheduled(DspNow + LeadIn);
 					Beats[1].volume = 0f;
 					
 					TextUI[2].text = string.Empty;
@@ -919,11 +915,10 @@ public class AnimScript : MonoBehaviour {
 				}
 			} else {
 				
-				float Ref2;
 				if (BeatCount > CurrentLength - 1) {
 					BeatCount = 0;
 				}
-				Ref2 = CustomPattern[CurrentLength][BeatCount]*(15/MainScript.TrackTempo);
+				float SlotTime = CustomPattern[CurrentLength][BeatCount]*(15/MainScript.TrackTempo);
 
 				if (PenAnim[0].GetInteger(StepIntX) == 0) {
 					PenAnim[0].SetInteger(StepIntX, 1);
@@ -932,14 +927,14 @@ public class AnimScript : MonoBehaviour {
 				}
 				if (MainScript.Tutorial == 0) {
 					
-					// Later steps use the window Ref2 - LimitFloat to Ref2 + 0.1 s around the
-					// current pattern slot.
-					if (BeatFloat < Ref2 - LimitFloat) {
+					// Later steps use the window SlotTime - LimitFloat to SlotTime + 0.1 s around
+					// the current pattern slot.
+					if (BeatFloat < SlotTime - LimitFloat) {
 						FallIntScript = 3;
 						Halt = 1;
 						GameOver();
-					} else if (BeatFloat > Ref2 + 0.1f) {
-						if (BeatFloat - Ref2 > 2) {
+					} else if (BeatFloat > SlotTime + 0.1f) {
+						if (BeatFloat - SlotTime > 2) {
 							FallIntScript = 3;
 							Halt = 1;
 							GameOver();
@@ -1043,14 +1038,14 @@ public class AnimScript : MonoBehaviour {
 		}
 		
 		// FallIntScript 1 here means an expected step had no tap; once Beats[1] passes 0.1 s after
-		// that slot, or sits more than 2 s before it, the game ends. A tap at 736 clears it.
+		// that slot, or sits more than 2 s before it, the game ends. A tap taken while Halt is 0
+		// clears it first.
 		if (FallIntScript == 1 && Halt == 0) {
-			float Ref3;
 			if (BeatCount > CurrentLength - 1) {
 				BeatCount = 0;
 			}
-			Ref3 = CustomPattern[CurrentLength][BeatCount]*(15/MainScript.TrackTempo);
-			if (Beats[1].time >= Ref3 + 0.1f || Beats[1].time < Ref3 - 2f) {
+			float SlotTime = CustomPattern[CurrentLength][BeatCount]*(15/MainScript.TrackTempo);
+			if (Beats[1].time >= SlotTime + 0.1f || Beats[1].time < SlotTime - 2f) {
 				GameOver();
 				Halt = 1;
 			}
@@ -1220,8 +1215,7 @@ public class AnimScript : MonoBehaviour {
 			MainScript.MyOffset[MainScript.SpeakerType] = MainScript.MyOffset[MainScript.SpeakerType]/18;
 			
 			for (int i = 0; i <= 17; i++) {
-				float Add = (BeatSample[i] - MainScript.MyOffset[MainScript.SpeakerType])*(BeatSample[i] - MainScript.MyOffset[MainScript.SpeakerType]);
-				OffsetStdDev = OffsetStdDev + Add;
+				OffsetStdDev = OffsetStdDev + (BeatSample[i] - MainScript.MyOffset[MainScript.SpeakerType])*(BeatSample[i] - MainScript.MyOffset[MainScript.SpeakerType]);
 			}
 			
 			OffsetStdDev = (float)System.Math.Sqrt(OffsetStdDev/18);

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules that the scenes rest on.</summary>
 public class RuleTests
 {
     [Fact]

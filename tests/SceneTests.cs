@@ -9,8 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-/// <summary>One test a job of the game, through the scenes as the example builds them.</summary>
-public class JobTests
+/// <summary>One test for each thing the game does, through the scenes as the example builds them.</summary>
+public class SceneTests
 {
     [Theory]
     [InlineData("en", 31, "Are you wearing headphones?", 0)]

@@ -13,6 +13,7 @@ public static class Program
     public static void Main(string[] args)
     {
         Application.persistentDataPath = args.Length > 0 ? args[0] : ".";
+        System.IO.Directory.CreateDirectory(Application.persistentDataPath);
         Scenes.Register();
         Engine.LoadScene(Scenes.Title);
         Engine.Frame();
